@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using IXRARIX.Link;
 
 namespace IXRARIX.Licensing
 {
@@ -14,21 +15,21 @@ namespace IXRARIX.Licensing
       {
          InitializeComponent();
 
-         LicenseeResult lr = manager.Result;
+         LicenseeResult lr = manager.License;
          // With no result, only the product and an error note are filled in. The other labels stay
          // empty.
          if (lr == null)
          {
-            ProductLabel.Content= manager.ProductVersion;
+            ProductLabel.Content= manager.ProductNameAndVersion;
             CompanyLabel.Content = "Bad License? No Result!";
             return;
          }
 
-         ProductLabel.Content = string.Format("{0}",manager.ProductVersion);
+         ProductLabel.Content = string.Format("{0}",manager.ProductNameAndVersion);
          CompanyLabel.Content = lr.Company;
          EngineerLabel.Content = lr.Engineer;
 
-         InstallationIDLabel.Content = string.Format("Installation ID: {0}", manager.InstallationID);
+         InstallationIDLabel.Content = string.Format("Installation ID: {0}", manager.InstallationIdentifier());
 
          string expired = lr.MaintenanceExpires.ToShortDateString();
          ExpirationLabel.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red);
@@ -43,7 +44,7 @@ namespace IXRARIX.Licensing
       void OnGoToIXRARIXWeb(object sender,System.Windows.Navigation.RequestNavigateEventArgs e)
       {
          // The product label text is passed along with the link target.
-         Internet.SafeWebSiteVisit(ProductLabel.Content.ToString(),e.Uri.AbsoluteUri);
+         Internet.LaunchBrowser(ProductLabel.Content.ToString(),e.Uri.AbsoluteUri);
          // Marking the event handled stops WPF from doing its own navigation as well.
          e.Handled= true;
       }

@@ -24,7 +24,7 @@ namespace IXRARIX.Licensing
          return text;
       }
 
-      internal static void OpenBrowser(string caption, string url)
+      internal static void LaunchBrowser(string caption, string url)
       {
          try
          {

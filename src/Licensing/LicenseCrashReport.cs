@@ -10,7 +10,7 @@ namespace IXRARIX.Licensing
    internal static class LicenseCrashReport
    { 
       [SecurityCritical]
-      internal static void Report(CrashInformation information, Exception exception)
+      internal static void SendCrashReport(CrashInformation information, Exception exception)
       {
          if (information == null)  return;
          if (Debugger.IsAttached)   return;

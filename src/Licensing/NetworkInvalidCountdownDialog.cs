@@ -56,7 +56,7 @@ namespace IXRARIX.Licensing
             if (0 == (mSecondsRemaining % ReconnectSeconds))
             {
                // Attempts happen at 180, 170, and so on down to 10, which is 18 tries.
-               if (manager.TryNetworkReconnect())
+               if (manager.TryNetworkVerification())
                {
                   mTimer.Stop();
                   mReconnected= true;

@@ -14,10 +14,24 @@ namespace IXRARIX.Licensing
 
         private string _path;
 
-        internal IXRARIX.Link.LicenseType LicenseType
+        internal SoloLicense(Link.IXRARIXProduct product, Link.LicenseType licenseType, string path, int versionMajor)
         {
-            get { return _licenseType; }
-            private set { _licenseType = value; }
+            _licenseType = licenseType;
+            _path = path;
+            ThisProductID = SoloProducts.ProductId(product);
+            ThisProductVersion = string.Format("{0}.0", versionMajor);
+        }
+
+        internal SoloLicense(SoloSuiteProduct suite, Link.LicenseType licenseType, string path)
+        {
+            _licenseType = licenseType;
+            _path = path;
+            ThisProductID = SoloProducts.SuiteProductId(suite);
+        }
+
+        internal IXRARIX.Link.LicenseType GetLicenseType()
+        {
+            return _licenseType;
         }
 
         internal bool NoRefresh
@@ -26,10 +40,9 @@ namespace IXRARIX.Licensing
             private set { _noRefresh = value; }
         }
 
-        internal static string LastErrorMessage
+        internal static string GetLastErrorMessage()
         {
-            get { return _lastError; }
-            private set { _lastError = value; }
+            return _lastError;
         }
 
         internal bool Activate(int licenseId, string password)
@@ -44,16 +57,16 @@ namespace IXRARIX.Licensing
 
         /// <summary>
         /// Builds an offline request. The session code here must be the same one
-        /// ProcessActivationResponse sets, or the response will not match the request.
+        /// ProcessManualResponse sets, or the response will not match the request.
         /// </summary>
-        internal string ActivateRemote(int licenseId, string password)
+        internal string GetManualRequest(int licenseId, string password)
         {
             CurrentSessionCode = "74AC5514-2D86-4CD8-8349-FA2B27A1E818";
             _SetupActivationInfo();
             return GetActivationInstallationLicenseFileRequest(licenseId, password);
         }
 
-        internal bool ProcessActivationResponse(string response)
+        internal bool ProcessManualResponse(string response)
         {
             CurrentSessionCode = "74AC5514-2D86-4CD8-8349-FA2B27A1E818";
             string resp = "";
@@ -101,16 +114,13 @@ namespace IXRARIX.Licensing
             }
         }
 
-        internal bool IsSubscription
+        internal bool Subscribed()
         {
-            get
-            {
-                // Falls back to the option name when the custom data is empty. A match on
-                // "subscri" covers both subscription and subscriber.
-                var opt = ProductOption.CustomData;
-                if (String.IsNullOrEmpty(opt)) opt = ProductOption.OptionName;
-                return opt.ToLower().Contains("subscri");
-            }
+            // Falls back to the option name when the custom data is empty. A match on
+            // "subscri" covers both subscription and subscriber.
+            var opt = ProductOption.CustomData;
+            if (String.IsNullOrEmpty(opt)) opt = ProductOption.OptionName;
+            return opt.ToLower().Contains("subscri");
         }
 
         /// <summary>
@@ -118,7 +128,7 @@ namespace IXRARIX.Licensing
         /// validation, while between 5 and 45 days a failed refresh is ignored and the checks below
         /// still run.
         /// </summary>
-        internal bool ValidateLicense()
+        internal bool CheckOnline()
         {
             if (_CanRefresh)
             {

@@ -73,10 +73,10 @@ namespace IXRARIX.Licensing
         /// All cached licence data is cleared before the search, so a failed search leaves the
         /// state at NoLicense and not stale.
         /// </summary>
-        internal bool DeleteLicenseFile()
+        internal bool PrimeManagerForUse()
         {
             m_MyLicense = null;
-            LicenseeResult = null;
+            m_MyLicenseeResult = null;
             m_MyMessage = null;
             SoloLicenseState = SoloStatus.NoLicense;
             m_MyProductContained = SoloSuiteProduct.None;
@@ -90,9 +90,9 @@ namespace IXRARIX.Licensing
         {
             if (Activate(licenseID, password, LicenseType.SingleUser))
             {
-                // DeleteLicenseFile does not delete files. It clears state and searches again, so
+                // PrimeManagerForUse does not delete files. It clears state and searches again, so
                 // the file just activated is loaded and its state checked.
-                return DeleteLicenseFile();
+                return PrimeManagerForUse();
             }
             return false;
         }
@@ -110,7 +110,7 @@ namespace IXRARIX.Licensing
             }
         }
 
-        internal bool ActivateNetworked(string pathToShare, int licenseID, string password)
+        internal bool Activate(string pathToShare, int licenseID, string password)
         {
             m_MyNetworkPath = pathToShare;
 
@@ -133,7 +133,7 @@ namespace IXRARIX.Licensing
 
                 // Click-through instances skip the reload and report success from the activation
                 // alone.
-                return m_MyClickThru || DeleteLicenseFile();
+                return m_MyClickThru || PrimeManagerForUse();
             }
 
             return false;
@@ -147,7 +147,7 @@ namespace IXRARIX.Licensing
             m_MyEngineerName = engineerName;
             WriteNetworkEngineerName();
 
-            return DeleteLicenseFile();
+            return PrimeManagerForUse();
         }
 
         internal void ExitNow()
@@ -164,7 +164,7 @@ namespace IXRARIX.Licensing
             Environment.Exit(-1);
         }
 
-        internal bool GetManualRequest(string pathToShare, int licenseID, string password)
+        internal bool GenerateManualRequestFile(string pathToShare, int licenseID, string password)
         {
             try
             {
@@ -186,7 +186,7 @@ namespace IXRARIX.Licensing
             }
         }
 
-        internal bool ImportManualResponse(string mydir, string responsefile)
+        internal bool ActivateWithResponseFile(string mydir, string responsefile)
         {
             string response = null;
             try
@@ -211,7 +211,7 @@ namespace IXRARIX.Licensing
             }
         }
 
-        internal bool Deactivate()
+        internal bool DeactivateLocal()
         {
             if (m_MyLicense != null)
             {
@@ -223,7 +223,7 @@ namespace IXRARIX.Licensing
                     {
                         DeleteLicenseConfiguration();
                         SoloLicenseState = SoloStatus.NoLicense;
-                        LicenseeResult = null;
+                        m_MyLicenseeResult = null;
                         return true;
                     }
                     return false;
@@ -236,14 +236,14 @@ namespace IXRARIX.Licensing
             return true;
         }
 
-        internal bool ResetActivations()
+        internal bool RefreshSubject()
         {
             if (m_MyLicense != null)
             {
-                m_MyLicense.ResetLicenseActivations();
+                m_MyLicense._RefreshLicense();
             }
 
-            return DeleteLicenseFile();
+            return PrimeManagerForUse();
         }
 
         internal void SetNetworkEngineerName(string engineerName)
@@ -258,31 +258,27 @@ namespace IXRARIX.Licensing
             private set => m_MySoloLicenseState = value;
         }
 
-        internal LicenseeResult LicenseeResult
+        internal LicenseeResult GetLicenseeInfo()
         {
-            get => m_MyLicenseeResult;
-            private set => m_MyLicenseeResult = value;
+            return m_MyLicenseeResult;
         }
 
-        internal string LicenseError
+        internal string GetLastError()
         {
-            get
+            // Calling this can delete the licence file, since DescribeLicenseError removes it for
+            // corrupt-file and wrong-machine errors.
+            if (m_MyLicense != null && m_MyLicense.LastError.ErrorNumber > 0)
             {
-                // Calling this getter can delete the licence file, since DescribeLicenseError
-                // removes it for corrupt-file and wrong-machine errors.
-                if (m_MyLicense != null && m_MyLicense.LastError.ErrorNumber > 0)
-                {
-                    return DescribeLicenseError();
-                }
-                if (!string.IsNullOrEmpty(m_MyMessage))
-                    return m_MyMessage;
-                if (!string.IsNullOrEmpty(SoloLicense.GetLastErrorMessage()))
-                    return SoloLicense.GetLastErrorMessage();
-                return null;
+                return DescribeLicenseError();
             }
+            if (!string.IsNullOrEmpty(m_MyMessage))
+                return m_MyMessage;
+            if (!string.IsNullOrEmpty(SoloLicense.GetLastErrorMessage()))
+                return SoloLicense.GetLastErrorMessage();
+            return null;
         }
         
-        internal bool ReopenNetworkSeat()
+        internal bool TryNetworkVerification()
         {
             return m_MyNetwork != null && m_MyNetwork.Open();
         }
@@ -620,7 +616,10 @@ namespace IXRARIX.Licensing
             // A null company becomes an empty string; name and email can still be null if the
             // licence gives none.
             string company = customer.CompanyName ?? "";
-            LicenseeResult = new LicenseeResult(m_MyLicense.GetLicenseType(), level, company, myname, email, m_MyLicense.LicenseID, m_MyLicense.EffectiveEndDate, m_MyLicense.EffectiveStartDate, m_MyLicense.Subscribed());
+            m_MyLicenseeResult = new LicenseeResult(m_MyLicense.GetLicenseType(), level, company, myname, email, m_MyLicense.LicenseID, m_MyLicense.EffectiveEndDate, m_MyLicense.NoRefresh, m_MyLicense.Subscribed());
+            m_MyLicenseeResult.ProductName = m_MyProductName;
+            m_MyLicenseeResult.SeatCount = m_MyLicense.LicenseCounter;
+            m_MyLicenseeResult.Suite = m_MyProductContained;
             SoloLicenseState = SoloStatus.HaveResult;
             return true;
         }
@@ -713,7 +712,7 @@ namespace IXRARIX.Licensing
 
         private string FullNameOfCurrentLicense() => Path.Combine(m_MyLicenseDir, CurrentLicenseFilename);
 
-        private string AppRegistryPath
+        internal static string AppRegistryPath
         {
             get
             {
@@ -915,7 +914,7 @@ namespace IXRARIX.Licensing
                 string semaDir = Path.GetDirectoryName(NetworkLicenseFullName);
                 // Semaphore files are named from the product name plus its abbreviation, so each
                 // product keeps its own seat set in a shared folder.
-                string semaName = string.Format("{0}{1}-sema", m_MyProductName, SoloProducts.Abbreviation(m_MyIXRARIXProduct));
+                string semaName = string.Format("{0}{1}-sema", m_MyProductName, m_MyIXRARIXProduct);
 
                 // Seat files left by earlier sessions are deleted first, one per seat: a counter
                 // of 3 removes <name>000.net, <name>001.net and <name>002.net. A file another

@@ -26,7 +26,7 @@ namespace IXRARIX.Licensing
          }
       }
 
-      internal static SoloSuiteProduct Suite(IXRARIXProduct product)
+      internal static SoloSuiteProduct SuiteProductOf(IXRARIXProduct product)
       {
          switch (product)
          {
@@ -65,7 +65,7 @@ namespace IXRARIX.Licensing
          }
       }
 
-      internal static ProductLevel Level(IXRARIXProduct product, com.softwarekey.Client.Licensing.LicenseProductOption option)
+      internal static ProductLevel LevelOf(IXRARIXProduct product, com.softwarekey.Client.Licensing.LicenseProductOption option)
       {
          if (IXRARIXProduct.VA == product)
          {

@@ -1,4 +1,5 @@
 using System;
+using IXRARIX.Link;
 
 namespace IXRARIX.Licensing
 {
@@ -48,11 +49,11 @@ namespace IXRARIX.Licensing
             smLicenseManager = new LicenseManager(smProduct, majorVersion, QuickSuite5Release);
 
             //Find any existing license, show the dialog if needed.
-            if (!smLicenseManager.Startup())
+            if (!smLicenseManager.VerifyLicense())
                 Environment.Exit(-2);
 
             //App needs this to add to HELP page.
-            return smLicenseManager.Result;
+            return smLicenseManager.License;
         }
 
         /// <summary>
@@ -65,17 +66,17 @@ namespace IXRARIX.Licensing
             // VA always licenses as major version 12, paired with the VA 12 release date.
             smLicenseManager = new LicenseManager(smProduct, 12, VA12Release);
             //Find any existing license, show the dialog if needed.
-            if (!smLicenseManager.Startup())
+            if (!smLicenseManager.VerifyLicense())
                 Environment.Exit(-2);
 
-            // Only reached when Startup succeeded; otherwise the process has already exited with
+            // Only reached when VerifyLicense succeeded; otherwise the process has already exited with
             // code -2.
-            return smLicenseManager.Result;
+            return smLicenseManager.License;
         }
 
         public static void ShowDialog()
         {
-            smLicenseManager.ShowLicenseInformationDialog();
+            smLicenseManager.ShowLicenseInformation();
         }
 
         public static void OnExit(string currentVersion)

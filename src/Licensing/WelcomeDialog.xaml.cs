@@ -1,6 +1,5 @@
 using System;
 using System.CodeDom.Compiler;
-using System.ComponentModel;
 using System.Net.Mail;
 using System.Net.NetworkInformation;
 using System.Windows;
@@ -10,6 +9,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Navigation;
 using IXRARIX.Licensing;
+using IXRARIX.Link;
 using System.IO;
 
 namespace IXRARIX.Licensing
@@ -62,21 +62,21 @@ namespace IXRARIX.Licensing
             mManager = manager;
             this.PurchaseButton.Content = string.Format("Buy {0}", mManager.ProductName);
             this.Title = string.Format("Welcome to {0}", mManager.ProductName);
-            this.ProductName.Content = string.Format("{0}", mManager.ProductVersion);
-            this.EmailBox.Text = mManager.FreeTrialEmail ?? "";
-            this.ShareFolder.Text = mManager.NetworkShareFolder;
-            this.ShareFolderName.Content = mManager.NetworkShareFolder;
+            this.ProductName.Content = string.Format("{0}", mManager.ProductNameAndVersion);
+            this.EmailBox.Text = mManager.GetEmail() ?? "";
+            this.ShareFolder.Text = mManager.NetworkShareFolder();
+            this.ShareFolderName.Content = mManager.NetworkShareFolder();
             // "xx" is treated the same as empty: the box gets the default folder and the label
             // asks the user to check the network.
-            if ("xx" == mManager.NetworkShareFolder || string.IsNullOrEmpty(mManager.NetworkShareFolder))
+            if ("xx" == mManager.NetworkShareFolder() || string.IsNullOrEmpty(mManager.NetworkShareFolder()))
             {
-                this.ShareFolder.Text = mManager.DefaultNetworkShareFolder;
+                this.ShareFolder.Text = mManager.GetDefaultShareDirPath();
                 this.ShareFolderName.Content = "Unable to connect? Check network and restart.";
             }
             else
             {
-                this.ShareFolder.Text = mManager.NetworkShareFolder;
-                this.ShareFolderName.Content = mManager.NetworkShareFolder;
+                this.ShareFolder.Text = mManager.NetworkShareFolder();
+                this.ShareFolderName.Content = mManager.NetworkShareFolder();
             }
 
             // HaveResult calls Close() here while still inside the constructor, before the window
@@ -99,7 +99,7 @@ namespace IXRARIX.Licensing
         /// </summary>
         private void SetCurrentState()
         {
-            switch (mManager.LicenseStatus)
+            switch (mManager.GetSoloStatus())
             {
                 case SoloStatus.OutOfNetworkSeats:
                     mState = State.NoNetworkSeats;
@@ -116,11 +116,11 @@ namespace IXRARIX.Licensing
                 default:
                     // Any trial state other than NotStarted, Registered or Unlocked, Disabled
                     // included, is shown as an expired trial.
-                    if (FreeTrialState.NotStarted == mManager.FreeTrialState)
+                    if (FreeTrialState.NotStarted == mManager.FreeTrialStatus())
                         mState = State.NewInstall;
-                    else if (FreeTrialState.Registered == mManager.FreeTrialState)
+                    else if (FreeTrialState.Registered == mManager.FreeTrialStatus())
                         mState = State.SetupTrial;
-                    else if (FreeTrialState.Unlocked == mManager.FreeTrialState)
+                    else if (FreeTrialState.Unlocked == mManager.FreeTrialStatus())
                         mState = State.ContinueTrial;
                     else
                         mState = State.ExpiredTrial;
@@ -210,14 +210,14 @@ namespace IXRARIX.Licensing
                     {
                         //Adapt it with %remaining progress bar (Value), and how much remains (tooltip)
                         FreeTrialText.Text = "Continue Free Trial";
-                        FreeTrialButton.ToolTip = string.Format("{0:F0}% percent of trial-days remaining.", mManager.FreeTrialPercentRemaining);
+                        FreeTrialButton.ToolTip = string.Format("{0:F0}% percent of trial-days remaining.", mManager.GetTrialPercentRemaining());
                         FreeTrialButton.Background = new SolidColorBrush(Colors.LightGreen);
 
-                        FreeTrialProgress.Value = mManager.FreeTrialPercentRemaining;
+                        FreeTrialProgress.Value = mManager.GetTrialPercentRemaining();
                         FreeTrialProgress.Visibility = System.Windows.Visibility.Visible;
                         // Under 20% of the trial left, the bar turns red and the button orange as
                         // a warning.
-                        if (mManager.FreeTrialPercentRemaining < 20)
+                        if (mManager.GetTrialPercentRemaining() < 20)
                         {
                             FreeTrialProgress.Foreground = new SolidColorBrush(Colors.Red);
                             FreeTrialButton.Background = new SolidColorBrush(Colors.Orange);
@@ -232,7 +232,7 @@ namespace IXRARIX.Licensing
                         // stay usable.
                         FreeTrialButton.IsEnabled = false;
 
-                        if (FreeTrialState.Disabled == mManager.FreeTrialState)
+                        if (FreeTrialState.Disabled == mManager.FreeTrialStatus())
                         {
                             FreeTrialText.Text = "Free Trial is Disabled";
                             // Only the disabled case shows a reason, taken from WhyState.
@@ -249,9 +249,9 @@ namespace IXRARIX.Licensing
                         ButtonPanel.Visibility = System.Windows.Visibility.Visible;
                         // A license was found but needs upgrading; show the manager's error, or a
                         // default text, with sales contact details.
-                        if (mManager.NeedToUpgrade)
+                        if (mManager.HaveProductKey())
                         {
-                            ErrorText.Text = mManager.LastLicenseError ?? "Need to upgrade the license";
+                            ErrorText.Text = mManager.LastErrorMessage() ?? "Need to upgrade the license";
                             ErrorText.Visibility = System.Windows.Visibility.Visible;
                             InformationText.Text = "You may wish to contact IXRARIX Sales (sales@softwarevendor.example, 800.555.0100).";
                             InformationText.Visibility = System.Windows.Visibility.Visible;
@@ -261,21 +261,21 @@ namespace IXRARIX.Licensing
                 case State.NoNetworkSeats:
                     // Only these two network states show NoNetworkPanel, which offers Disconnect.
                     NoNetworkPanel.Visibility = System.Windows.Visibility.Visible;
-                    ErrorText.Text = mManager.LastLicenseError ?? "No license seats are available. Try again later.";
+                    ErrorText.Text = mManager.LastErrorMessage() ?? "No license seats are available. Try again later.";
                     ErrorText.Visibility = System.Windows.Visibility.Visible;
                     InformationText.Text = "You may purchase additional license-seats by contacting IXRARIX Sales (sales@softwarevendor.example, 800.555.0100)";
                     InformationText.Visibility = System.Windows.Visibility.Visible;
                     break;
                 case State.NetworkLicenseMissing:
                     NoNetworkPanel.Visibility = System.Windows.Visibility.Visible;
-                    ErrorText.Text = mManager.LastLicenseError ?? "Unable to locate network license.";
+                    ErrorText.Text = mManager.LastErrorMessage() ?? "Unable to locate network license.";
                     ErrorText.Visibility = System.Windows.Visibility.Visible;
                     InformationText.Text = "Contact your license administrator to determine the location. You must enter the location (or activate) when you restart this program.";
                     InformationText.Visibility = System.Windows.Visibility.Visible;
                     break;
                 case State.SetupTrial:
                     //Check-state of trial
-                    if (FreeTrialState.Registered == mManager.FreeTrialState)
+                    if (FreeTrialState.Registered == mManager.FreeTrialStatus())
                     {
                         // Once registered, the email can't be edited; the user only enters the
                         // emailed unlock code.
@@ -303,7 +303,7 @@ namespace IXRARIX.Licensing
         private void OnPurchaseClick(object sender, RoutedEventArgs e)
         {
             // The store link is built from the product ID.
-            Internet.SafeWebSiteVisit(mManager.ProductVersion, string.Format("https://secure.softwarekey.com/solo/products/Product.aspx?ProductID={0}", mManager.ProductID));
+            Internet.LaunchBrowser(mManager.ProductNameAndVersion, string.Format("https://secure.softwarekey.com/solo/products/Product.aspx?ProductID={0}", mManager.GetPid()));
             e.Handled = true;
         }
 
@@ -313,7 +313,7 @@ namespace IXRARIX.Licensing
         /// </summary>
         private void OnGoToIXRARIXWeb(object sender, RequestNavigateEventArgs e)
         {
-            Internet.SafeWebSiteVisit(mManager.ProductVersion, e.Uri.AbsoluteUri);
+            Internet.LaunchBrowser(mManager.ProductNameAndVersion, e.Uri.AbsoluteUri);
             e.Handled = true;
         }
 
@@ -379,12 +379,12 @@ namespace IXRARIX.Licensing
             // down the network path.
             if (1 == this.LicenseTypeCombo.SelectedIndex)
             {
-                if (!mManager.ActivateSingleUserLicense(licenseId, PasswordText.Text))
+                if (!mManager.ActivateSolo(licenseId, PasswordText.Text))
                 {
                     // Every failure path clears the wait cursor before returning so the dialog
                     // does not stay busy.
                     Mouse.OverrideCursor = null;
-                    ErrorText.Text = mManager.LastLicenseError ?? "Unable to read license. Change Windows regional settings to 'English'.";
+                    ErrorText.Text = mManager.LastErrorMessage() ?? "Unable to read license. Change Windows regional settings to 'English'.";
                     ErrorText.Visibility = System.Windows.Visibility.Visible;
                     return;
                 }
@@ -400,10 +400,10 @@ namespace IXRARIX.Licensing
                     return;
                 }
 
-                if (!mManager.ActivateNetworkLicense(ShareFolder.Text, licenseId, PasswordText.Text))
+                if (!mManager.ActivateNetwork(ShareFolder.Text, licenseId, PasswordText.Text))
                 {
                     Mouse.OverrideCursor = null;
-                    ErrorText.Text = mManager.LastLicenseError ?? "Unable to read license. Change Windows regional settings to 'English'.";
+                    ErrorText.Text = mManager.LastErrorMessage() ?? "Unable to read license. Change Windows regional settings to 'English'.";
                     ErrorText.Visibility = System.Windows.Visibility.Visible;
                     return;
                 }
@@ -438,21 +438,21 @@ namespace IXRARIX.Licensing
             }
             // Success closes with a true result; failure keeps the dialog open to show the
             // manager's error or a default.
-            if (mManager.ConnectToNetwork(ShareFolder.Text, EngineerName.Text))
+            if (mManager.TryLicenseViaNetwork(ShareFolder.Text, EngineerName.Text))
             {
                 this.DialogResult = true;
                 this.Close();
             }
             else
             {
-                ErrorText.Text = mManager.LastLicenseError ?? "Unable to connect to network share folder.";
+                ErrorText.Text = mManager.LastErrorMessage() ?? "Unable to connect to network share folder.";
                 ErrorText.Visibility = System.Windows.Visibility.Visible;
             }
         }
 
         private void OnDisconnectLicense(object sender, RoutedEventArgs e)
         {
-            mManager.DisconnectNetworkLicense();
+            mManager.Disconnect();
         }
 
         /// <summary>
@@ -513,7 +513,7 @@ namespace IXRARIX.Licensing
         private void OnFreeTrialClick(object sender, RoutedEventArgs e)
         {
             // An unlocked trial just continues; any other enabled state opens trial registration.
-            if (FreeTrialState.Unlocked == mManager.FreeTrialState)
+            if (FreeTrialState.Unlocked == mManager.FreeTrialStatus())
             {
                 DialogResult = true;
                 Close();
@@ -545,7 +545,7 @@ namespace IXRARIX.Licensing
                 {
                     return;
                 }
-                mManager.RegisterFreeTrial(email);
+                mManager.RegisterTrial(email);
                 // State is read again after registering so a Registered trial switches the panel
                 // to ask for the unlock code.
                 SetCurrentState();
@@ -569,8 +569,8 @@ namespace IXRARIX.Licensing
             // attempts without being checked.
             if (9 == unlockAttempt.Length)
             {
-                mManager.UnlockFreeTrial(unlockAttempt);
-                if (FreeTrialState.Unlocked == mManager.FreeTrialState)
+                mManager.UnlockTrial(unlockAttempt);
+                if (FreeTrialState.Unlocked == mManager.FreeTrialStatus())
                 {
                     DialogResult = true;
                     Close();

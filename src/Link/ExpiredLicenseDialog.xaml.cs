@@ -24,15 +24,15 @@ namespace IXRARIX.Link
 
              // With no result, only the product name and a placeholder company line are filled;
              // every other label stays empty.
-             LicenseeResult licensee = manager.Result();
+             LicenseeResult licensee = manager.License;
             if (licensee == null)
             {
-                ProductLabel.Content = manager.GetProductName();
+                ProductLabel.Content = manager.ProductNameAndVersion;
                 CompanyLabel.Content = "Bad License? No Result!";
             }
             else
             {
-                ProductLabel.Content = manager.GetProductName() ?? "";
+                ProductLabel.Content = manager.ProductNameAndVersion ?? "";
                 CompanyLabel.Content = licensee.Company;
                 EngineerLabel.Content = licensee.Engineer;
 

@@ -15,7 +15,7 @@ namespace IXRARIX.Link
 	internal partial class LicenseInformationDialog : System.Windows.Window
 	{
 		/// <summary>
-		/// Read again on every refresh and button click; LicenseManager.Result() is called afresh
+		/// Read again on every refresh and button click; LicenseManager.License is read afresh
 		/// each time.
 		/// </summary>
 		LicenseManager manager;
@@ -40,19 +40,19 @@ namespace IXRARIX.Link
 		/// </summary>
 		private void SetupLabels()
 		{
-			LicenseeResult licensee = manager.Result();
+			LicenseeResult licensee = manager.License;
 			if (licensee == null)
 			{
-				ProductLabel.Content = manager.GetProductName();
+				ProductLabel.Content = manager.ProductNameAndVersion;
 				CompanyLabel.Content = "Bad License? No Result!";
 				return;
 			}
 			
-			ProductLabel.Content = manager.GetProductName();
+			ProductLabel.Content = manager.ProductNameAndVersion;
 			CompanyLabel.Content = licensee.Company;
 			EngineerLabel.Content = licensee.Engineer;
 			// The editable copy of the engineer name; OKButton_Click compares it with
-			// Result().Engineer to detect a rename.
+			// License.Engineer to detect a rename.
 			NetworkEngineerText.Text = licensee.Engineer;
 			ShareFolderText.Content = manager.NetworkShareFolder();
 			
@@ -62,7 +62,7 @@ namespace IXRARIX.Link
 
 			// Compared against SecureDate rather than the local clock; an expired date turns the
 			// label red and changes "through" to "Expired".
-			if (licensee.MaintenanceExpires < SecureDate.GetCurrentSecureDate())
+			if (licensee.MaintenanceExpires < SecureDate.Today)
 			{
 				ExpirationLabel.Foreground = new SolidColorBrush(Colors.Red);
 				maintInfo = "Expired";
@@ -77,9 +77,9 @@ namespace IXRARIX.Link
 			NetworkEngineerText.Visibility = System.Windows.Visibility.Collapsed;
 			InformationText.Visibility = System.Windows.Visibility.Collapsed;
 
-			// Calls Result() again rather than using licensee; both must refer to the same licence
+			// Reads License again rather than using licensee; both must refer to the same licence
 			// or the labels and visibility will disagree.
-			switch (manager.Result().License)
+			switch (manager.License.License)
 			{
 				case LicenseType.None:
 					// A type of None ends the whole process with exit code -1 instead of showing
@@ -158,7 +158,7 @@ namespace IXRARIX.Link
 
 		private void DisableButton(object sender, RoutedEventArgs e)
 		{
-			string message = ( (LicenseType.NetworkUser == manager.Result().License)
+			string message = ( (LicenseType.NetworkUser == manager.License.License)
 				? "Deactivating removes the license for everyone on the network! Continue anyway?"
 				: "Are you sure you wish to remove the license from this machine?"
 			);
@@ -171,9 +171,9 @@ namespace IXRARIX.Link
 			bool ok = manager.Disable();
 			if (!ok)
 			{
-				// LastError() may be null, so a generic message pointing to the portal is used
+				// LastErrorMessage() may be null, so a generic message pointing to the portal is used
 				// instead.
-				string reason = manager.LastError() ?? "Unable to deactivate. Deactivate in Self Service Portal.";
+				string reason = manager.LastErrorMessage() ?? "Unable to deactivate. Deactivate in Self Service Portal.";
 				MessageBox.Show(reason, manager.ProductName, MessageBoxButton.OK, MessageBoxImage.Warning);
 			}
 		}
@@ -185,16 +185,16 @@ namespace IXRARIX.Link
 
         private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
         {
-            Licensing.Internet.LaunchBrowser(manager.GetProductName(), e.Uri.AbsoluteUri);
+            Licensing.Internet.LaunchBrowser(manager.ProductNameAndVersion, e.Uri.AbsoluteUri);
             e.Handled = true;
         }
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
             // Only network licences can rename the engineer; other types close at once.
-            if (LicenseType.NetworkUser == manager.Result().License)
+            if (LicenseType.NetworkUser == manager.License.License)
             {
-                if (NetworkEngineerText.Text != manager.Result().Engineer)
+                if (NetworkEngineerText.Text != manager.License.Engineer)
                 {
                     // An empty name keeps the dialog open rather than connecting with a blank
                     // engineer.

@@ -11,15 +11,18 @@ namespace IXRARIX.Link
 	/// </summary>
 	internal class LicenseManager
 	{
-		internal LicenseeResult GetLicensee()
+		internal LicenseeResult License
 		{
-			return this.licensee;
+			get
+			{
+				return this.licensee;
+			}
 		}
-		internal bool LicenseOkay(string company, string professional, string email, DateTime expires)
+		internal bool IsBetaTester(string company, string professional, string email, DateTime expires)
 		{
 			// Compares against SecureDate rather than the system clock; the license applies only
 			// strictly before the expiry instant, so equal to expires fails.
-			int num = DateTime.Compare(SecureDate.GetNow(), expires);
+			int num = DateTime.Compare(SecureDate.Today, expires);
 			if (num < 0)
 			{
 				this.licensee = new LicenseeResult(LicenseType.BetaTest, ProductLevel.AnalysisOnly, company, professional, email, 0, expires, false, false);
@@ -32,49 +35,49 @@ namespace IXRARIX.Link
 			// When the workstation or dongle check fails, the trial status is queried and the
 			// welcome dialog shown before the result is read below, so a license activated from
 			// that dialog is picked up here.
-			if (!this.solo.VerifyWorkstationAndDongle())
+			if (!this.solo.PrimeManagerForUse())
 			{
 				this.freetrial.QueryLicenseServerForStatus();
-				this.freeTrialPurchased = this.solo.ExitWithRestart();
+				this.freeTrialPurchased = this.solo.IsExpired;
 				this.ShowWelcomeDialog();
 			}
 			// A workstation or dongle result takes precedence over an unlocked trial.
-			if (SoloStatus.HaveResult == this.solo.SoloStatus)
+			if (SoloStatus.HaveResult == this.solo.SoloLicenseState)
 			{
-				this.licensee = this.solo.GetLicensee();
+				this.licensee = this.solo.GetLicenseeInfo();
 				this.ShowExpirationDialogIfNecessary();
 			}
 			else if (FreeTrialState.Unlocked == this.freetrial.FreeTrialState)
 			{
 				this.licensee = this.freetrial.GetLicensee();
 			}
-			// True only if one of the paths above or LicenseOkay set a licensee.
-			return this.GetLicensee() != null;
+			// True only if one of the paths above or IsBetaTester set a licensee.
+			return this.License != null;
 		}
-		internal bool FreeTrialPurchased()
+		internal bool HaveProductKey()
 		{
 			return this.freeTrialPurchased;
 		}
-		internal void SetUpdateProxy(string address, string bypass)
+		internal void OnExit(string updateCode, string currentVersion)
 		{
-			this.solo.DetectProxyServer();
-			UpdateManager.ConfigureUpdater(this.ProductName, address, bypass);
+			this.solo.ReleaseNetworkLicense();
+			UpdateManager.CheckForUpdates(this.ProductName, updateCode, currentVersion);
 		}
-		internal void ShowLicense()
+		internal void ShowLicenseInformation()
 		{
-			if (this.GetLicensee() != null)
+			if (this.License != null)
 			{
 				Nullable<bool> flag = new LicenseInformationDialog(this).ShowDialog();
 				return;
 			}
 			MessageBox.Show("There is no license for " + this.ProductNameAndVersion);
 		}
-		internal static void LogCrash(Exception ex, string explanation = null)
+		internal static void LogException(Exception ex, string explanation = null)
 		{
-			// The explanation is passed on only when it is null or empty.
-			if (string.IsNullOrEmpty(explanation))
+			// The explanation, when given, becomes the report's log text.
+			if (!string.IsNullOrEmpty(explanation))
 			{
-				LicenseManager.report.ConfirmedCrashed(explanation);
+				LicenseManager.report.Log = explanation;
 			}
 			LicenseCrashReport.SendCrashReport(LicenseManager.report, ex);
 		}
@@ -86,9 +89,9 @@ namespace IXRARIX.Link
 			this.freetrial = new FreeTrialManager(product, version, expirationDate);
 			LicenseManager.report = new CrashInformation(SoloProducts.Name(product), version, expirationDate);
 		}
-		internal IXRARIXProduct GetProduct()
+		internal int GetPid()
 		{
-			return this.product;
+			return SoloProducts.ProductId(this.product);
 		}
 		internal string ProductName
 		{
@@ -108,86 +111,90 @@ namespace IXRARIX.Link
 		{
 			get
 			{
-				return SoloProducts.Version(this.product);
+				return this.productVersion;
 			}
 		}
-		internal FreeTrialState GetFreeTrialState()
+		internal FreeTrialState FreeTrialStatus()
 		{
 			return this.freetrial.FreeTrialState;
 		}
-		internal double GetFreeTrialProgress()
+		internal double GetTrialPercentRemaining()
 		{
-			// Ten trial days make 100 percent, so 5 days used gives 50.0; more than 10 days
-			// exceeds 100.
-			return 100.0 * (double)this.freetrial.DaysUsed / 10.0;
+			// Ten trial days make 100 percent, so 5 days used leaves 50.0; more than 10 days
+			// used goes below zero.
+			return 100.0 * (10.0 - (double)this.freetrial.DaysUsed) / 10.0;
 		}
-		internal string GetFreeTrialEndDate()
+		internal string GetEmail()
 		{
-			return this.freetrial.GetFreeTrialEndDate();
+			return this.freetrial.Email;
 		}
-		internal void StartFreeTrial(string fullname)
+		internal void RegisterTrial(string email)
 		{
-			this.freetrial.StartFreeTrial(fullname);
+			this.freetrial.StartFreeTrial(email);
 		}
-		internal void FinishFreeTrial(string email)
+		internal void UnlockTrial(string unlockCode)
 		{
-			this.freetrial.FinishFreeTrial(email);
+			this.freetrial.FinishFreeTrial(unlockCode);
 		}
-		internal void PurchaseLicenseFromFreeTrial()
+		internal void RemoveFreeTrial()
 		{
-			this.freetrial.RequestPurchase();
+			this.freetrial.GiveUp();
+		}
+		internal string WhyState
+		{
+			get
+			{
+				return this.freetrial.DisabledReason;
+			}
 		}
 		internal SoloStatus GetSoloStatus()
 		{
-			return this.solo.SoloStatus;
+			return this.solo.SoloLicenseState;
 		}
-		internal string GetLicenseeExpiredMessage()
+		internal string LastErrorMessage()
 		{
-			return this.solo.GetLicenseeExpiredMessage();
+			return this.solo.GetLastError();
 		}
-		internal string GetLicenseeSoloMessage()
+		internal string NetworkShareFolder()
 		{
-			return this.solo.GetLicenseeSoloMessage();
+			return this.solo.NetworkPath;
 		}
-		internal string GetLicenseeEditionMessage()
+		internal string GetDefaultShareDirPath()
 		{
-			return this.solo.GetLicenseeEditionMessage();
+			return this.solo.LastNetworkShare();
 		}
-		internal bool ActivateSoloLicense(string serial, string reason)
+		internal bool TryLicenseViaNetwork(string sharePath, string engineerName)
 		{
-			return this.solo.ActivateSoloLicense(serial, reason);
+			return this.solo.SetEngineerContact(sharePath, engineerName);
 		}
-		internal bool ActivateSoloRemote(string serial, int seats, string reason)
+		internal bool ActivateNetwork(string sharePath, int licenseID, string password)
 		{
-			return this.solo.ActivateSoloRemote(serial, seats, reason);
+			return this.solo.Activate(sharePath, licenseID, password);
 		}
-		internal bool RemoveSoloLicense(int authorization, string reason)
+		internal bool ActivateSolo(int licenseID, string password)
 		{
-			return this.solo.RemoveSoloLicense(authorization, reason);
+			return this.solo.ReactivateLicense(licenseID, password);
 		}
-		internal void ExitIfNecessary()
+		internal void Disconnect()
 		{
-			if (!this.solo.ExitIfNecessary())
-			{
-				// Any exit here uses code -1.
-				Environment.Exit(-1);
-			}
+			// ExitNow releases the seat, forgets the share and exits with code -1.
+			this.solo.ExitNow();
 		}
-		internal bool ExitIfExpired()
+		internal bool Disable()
 		{
-			if (this.solo.ExitIfLicenseExpired())
+			if (this.solo.DeactivateLocal())
 			{
 				Environment.Exit(-1);
 			}
 			return false;
 		}
-		internal void RefreshLicenseFromServer()
+		internal void RefreshLicense()
 		{
-			this.solo.QueryLicenseServerForLicense();
+			this.solo.RefreshSubject();
 		}
-		internal string GetSoloRegistrationCode()
+		internal string InstallationIdentifier()
 		{
-			return this.solo.GetSoloRegistrationCode();
+			return this.solo.InstallationID;
 		}
 		private void ShowWelcomeDialog()
 		{
@@ -201,18 +208,18 @@ namespace IXRARIX.Link
 		}
 		private void ShowExpirationDialogIfNecessary()
 		{
-			DateTime maintenanceExpires = this.solo.GetLicensee().MaintenanceExpires;
+			DateTime maintenanceExpires = this.solo.GetLicenseeInfo().MaintenanceExpires;
 			// Only a maintenance lapse of more than 30 days counts; the reminder date below limits
 			// the dialog to once per 30 days.
-			if (maintenanceExpires < SecureDate.GetNow().AddDays(-30.0))
+			if (maintenanceExpires < SecureDate.Today.AddDays(-30.0))
 			{
-				TimeSpan timeSpan = SecureDate.GetNow() - maintenanceExpires;
+				TimeSpan timeSpan = SecureDate.Today - maintenanceExpires;
 				// More than 1400 days since maintenance expired turns on the flag handed to the
 				// expired-license dialog.
 				int num = 1400;
 				bool flag = timeSpan.TotalDays > (double)num;
 				DateTime renotify = this.GetRenotify();
-				if (renotify <= SecureDate.GetNow())
+				if (renotify <= SecureDate.Today)
 				{
 					// The next reminder date is stored before the dialog opens, so closing the
 					// dialog in any way still waits 30 days.
@@ -228,7 +235,7 @@ namespace IXRARIX.Link
 				RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(LicenseManager.ixrarix);
 				if (registryKey != null)
 				{
-					DateTime now = SecureDate.GetNow();
+					DateTime now = SecureDate.Today;
 					DateTime dateTime = now.AddDays(30.0);
 					// Stored with the current culture's ToString and read back with
 					// DateTime.Parse, so both must run under the same culture.

@@ -75,7 +75,7 @@ namespace IXRARIX.Link
                 }
             }
 
-            if (!smLicenseManager.DisplaySplashAndValidateLicense())
+            if (!smLicenseManager.VerifyLicense())
             {
                 // Exit the process immediately, since closing what is assumed the main window
                 // Is not a certainty.
@@ -124,7 +124,7 @@ namespace IXRARIX.Link
                     tBuild = (string)k2.GetValue("Build") ?? "";
                 }
             }
-            smLicenseManager.WriteSessionToRegistry("029D", tBuild);
+            smLicenseManager.OnExit("029D", tBuild);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -47,21 +47,21 @@ namespace IXRARIX.Link
             _licMgr = lm;
             PurchaseButton.Content = $"Buy {_licMgr.ProductName}";
             base.Title = $"Welcome to {_licMgr.ProductName}";
-            ProductName.Content = _licMgr.GetName() ?? "";
+            ProductName.Content = _licMgr.ProductNameAndVersion ?? "";
             EmailBox.Text = _licMgr.GetEmail() ?? "";
-            ShareFolder.Text = _licMgr.GetSharePath();
-            ShareFolderName.Content = _licMgr.GetSharePath();
+            ShareFolder.Text = _licMgr.NetworkShareFolder();
+            ShareFolderName.Content = _licMgr.NetworkShareFolder();
             // The literal "xx" is handled the same as an empty share path: the box gets the
             // default directory and the label asks the user to check the network.
-            if ("xx" == _licMgr.GetSharePath() || string.IsNullOrEmpty(_licMgr.GetSharePath()))
+            if ("xx" == _licMgr.NetworkShareFolder() || string.IsNullOrEmpty(_licMgr.NetworkShareFolder()))
             {
                 ShareFolder.Text = _licMgr.GetDefaultShareDirPath();
                 ShareFolderName.Content = "Unable to connect? Check network and restart.";
             }
             else
             {
-                ShareFolder.Text = _licMgr.GetSharePath();
-                ShareFolderName.Content = _licMgr.GetSharePath();
+                ShareFolder.Text = _licMgr.NetworkShareFolder();
+                ShareFolderName.Content = _licMgr.NetworkShareFolder();
             }
             ChooseDialog(true);
         }
@@ -261,7 +261,7 @@ namespace IXRARIX.Link
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void BuyNowButton_Click(object sender, RoutedEventArgs e)
         {
-            Licensing.Internet.SafeNavigate(_licMgr.GetName(), $"https://shop.vendor.example/cart?p={_licMgr.GetPid()}");
+            Licensing.Internet.LaunchBrowser(_licMgr.ProductNameAndVersion, $"https://shop.vendor.example/cart?p={_licMgr.GetPid()}");
             // After the store page opens, the dialog moves to the lower right of the work area so
             // it stays reachable next to the browser.
             Rect rect = SystemParameters.WorkArea;
@@ -273,7 +273,7 @@ namespace IXRARIX.Link
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            Licensing.Internet.SafeNavigate(_licMgr.GetName(), e.Uri.AbsoluteUri);
+            Licensing.Internet.LaunchBrowser(_licMgr.ProductNameAndVersion, e.Uri.AbsoluteUri);
             e.Handled = true;
         }
 
@@ -381,7 +381,7 @@ namespace IXRARIX.Link
                 ErrorText.Visibility = Visibility.Visible;
                 return;
             }
-            if (_licMgr.SetNetworkInfo(ShareFolder.Text, EngineerName.Text))
+            if (_licMgr.TryLicenseViaNetwork(ShareFolder.Text, EngineerName.Text))
             {
                 DialogResult = new bool?(true);
                 Close();
@@ -395,7 +395,7 @@ namespace IXRARIX.Link
         private void Disconnect_Click(object sender, RoutedEventArgs e)
         {
             // This only deactivates the license; the page is not redrawn here.
-            _licMgr.DeactivateNetworkLicense();
+            _licMgr.Disconnect();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -511,7 +511,7 @@ namespace IXRARIX.Link
             // the first two failures only show the error.
             if (_accessFailures > 3)
             {
-                _licMgr.LicuraLogon();
+                _licMgr.RemoveFreeTrial();
                 Environment.Exit(-1);
             }
         }
