@@ -24,17 +24,19 @@ namespace IXRARIX.Licensing
 
       private static void Send(CrashInformation information)
       {
+         SmtpClient client = null;
+         MailMessage message = null;
          try
          {
-            SmtpClient client = new SmtpClient("mail.vendor.example");
+            client = new SmtpClient("mail.vendor.example");
             client.Credentials = new NetworkCredential("<SMTP_USER>", "<SMTP_PASSWORD>");
-            client.EnableSsl = false;
+            client.EnableSsl = true;
 
             MailAddress to = new MailAddress("crash-report@vendor.example");
             MailAddress from = null;
             try { from = new MailAddress("support@vendor.example"); } catch { from = new MailAddress("crash-report@vendor.example"); } ;
 
-            MailMessage message = new MailMessage(from, to);
+            message = new MailMessage(from, to);
 
             string productName = information.ProductName;
             int space = productName.IndexOf(" ");
@@ -70,10 +72,14 @@ namespace IXRARIX.Licensing
             }
 
             client.Send(message);
-            message.Dispose();
          }
          catch
          {
+         }
+         finally
+         {
+            if (message != null) message.Dispose();
+            if (client != null) client.Dispose();
          }
       }
    }
