@@ -13,10 +13,11 @@ namespace IXRARIX.Licensing
          {
             try
             {
-               System.Net.WebClient client = new System.Net.WebClient();
-               Stream stream = client.OpenRead(url);
-               StreamReader reader = new StreamReader(stream);
-               text = reader.ReadToEnd();
+               using (System.Net.WebClient client = new System.Net.WebClient())
+               using (StreamReader reader = new StreamReader(client.OpenRead(url)))
+               {
+                  text = reader.ReadToEnd();
+               }
             }
             catch { }
          }

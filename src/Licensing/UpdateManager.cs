@@ -18,6 +18,7 @@ namespace IXRARIX.Licensing
             if (key != null)
             {
                suppress = (string)key.GetValue("SuppressCheck");
+               key.Close();
             }
             if (!string.IsNullOrEmpty(suppress)) return;
 
@@ -94,7 +95,11 @@ namespace IXRARIX.Licensing
          major = -1;
          build = -1;
 
-         System.Version version = new System.Version(text);
+         System.Version version;
+         if (!System.Version.TryParse(text, out version))
+         {
+            return false;
+         }
          major = version.Major;
          build = version.Build;
          
@@ -111,10 +116,11 @@ namespace IXRARIX.Licensing
          string text = null;
          if (!string.IsNullOrWhiteSpace(url))
          {
-            System.Net.WebClient client = new System.Net.WebClient();
-            Stream stream = client.OpenRead(url);
-            StreamReader reader = new StreamReader(stream);
-            text = reader.ReadToEnd();
+            using (System.Net.WebClient client = new System.Net.WebClient())
+            using (StreamReader reader = new StreamReader(client.OpenRead(url)))
+            {
+               text = reader.ReadToEnd();
+            }
          }
 
          return text;
