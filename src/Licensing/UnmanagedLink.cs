@@ -97,6 +97,7 @@ namespace IXRARIX.Licensing
                 {
                     // A missing Build value becomes an empty string rather than null.
                     currentVersion = (string)subKey.GetValue("Build") ?? "";
+                    subKey.Close();
                 }
                 else
                 {
@@ -106,6 +107,7 @@ namespace IXRARIX.Licensing
                     if (null != subKey)
                     {
                         currentVersion = (string)subKey.GetValue("Build") ?? "";
+                        subKey.Close();
                     }
                 }
             }

@@ -114,6 +114,7 @@ namespace IXRARIX.Link
             if (k != null)
             {
                 tBuild = (string)k.GetValue("Build") ?? "";
+                k.Close();
             }
             else
             {
@@ -122,6 +123,7 @@ namespace IXRARIX.Link
                 if (k2 != null)
                 {
                     tBuild = (string)k2.GetValue("Build") ?? "";
+                    k2.Close();
                 }
             }
             smLicenseManager.OnExit("029D", tBuild);
