@@ -123,9 +123,7 @@ namespace IXRARIX.Licensing
                     // After a network activation any local single-user file is deleted, so
                     // FindLicenseFile, which checks local files first, does not load it in place
                     // of the network licence. A missing file is not an error.
-                    string oldFile = CreateFullNameOfCurrentLicense(LicenseType.SingleUser);
-
-                    File.Delete(oldFile);
+                    File.Delete(CreateFullNameOfCurrentLicense(LicenseType.SingleUser));
                 }
                 catch
                 {
@@ -309,14 +307,13 @@ namespace IXRARIX.Licensing
             }
         }
 
-        private string CreateFullNameOfCurrentLicense(LicenseType getLicenceType)
+        private string CreateFullNameOfCurrentLicense(LicenseType licenseType)
         {
             // Single-user files sit in the local licence folder and network files in the share;
             // any other type also uses the share.
-            string dirTo = LicenseType.SingleUser == getLicenceType ? m_MyLicenseDir : m_MyNetworkPath;
-            string filename = CurrentLicenseFilename;
+            string dirTo = LicenseType.SingleUser == licenseType ? m_MyLicenseDir : m_MyNetworkPath;
 
-            return Path.Combine(dirTo, filename);
+            return Path.Combine(dirTo, CurrentLicenseFilename);
         }
 
         private void CreateLicense(LicenseType requestedLicenseType)
@@ -853,7 +850,7 @@ namespace IXRARIX.Licensing
                     StreamWriter w = File.AppendText(filename);
                     string timestamp = DateTime.Now.ToString();
 
-                    string software = Environment.MachineName;
+                    string machine = Environment.MachineName;
                     // Without a stored engineer name, the Windows user name goes in the log.
                     string engr = m_MyEngineerName ?? Environment.UserName;
                     string action;
@@ -875,7 +872,7 @@ namespace IXRARIX.Licensing
                     }
                     // Fields are tab-separated, and the version is written as major plus ".0",
                     // e.g. version 5 logs "5.0".
-                    string s = string.Format("{0}\t{1}\t{2}\t{3}.0\t{4}", timestamp, software, m_MyProductName, m_MyVersionMajor, action);
+                    string s = string.Format("{0}\t{1}\t{2}\t{3}.0\t{4}", timestamp, machine, m_MyProductName, m_MyVersionMajor, action);
                     w.WriteLine(s);
 
                     w.Close();
@@ -887,7 +884,7 @@ namespace IXRARIX.Licensing
             }
         }
         
-        private void FreeZeroByteSemaphoreByes(string fullSemaphorePath, string semaSetName, int seatCount)
+        private void FreeZeroByteSemaphoreFiles(string fullSemaphorePath, string semaSetName, int seatCount)
         {
             for (int index = 0; index < seatCount; index++)
             {
@@ -920,7 +917,7 @@ namespace IXRARIX.Licensing
                 // of 3 removes <name>000.net, <name>001.net and <name>002.net. A file another
                 // running copy still holds open fails to delete silently and keeps that seat
                 // taken.
-                FreeZeroByteSemaphoreByes(semaDir, semaName, m_MyLicense.LicenseCounter);
+                FreeZeroByteSemaphoreFiles(semaDir, semaName, m_MyLicense.LicenseCounter);
 
                 // A new semaphore is created only when none is held, so a second check in the same
                 // process keeps the seat it already has and never takes two.
