@@ -228,13 +228,13 @@ namespace IXRARIX.Link
                         EmailBox.IsReadOnly = true;
                         UnlockTrialPanel.Visibility = Visibility.Visible;
                         UnlockTrialButton.Visibility = Visibility.Visible;
-                        FreeTrialInformationText.Text = GoodNews2;
+                        FreeTrialInformationText.Text = FreeTrialEmail;
                     }
                     else
                     {
                         UnlockTrialPanel.Visibility = Visibility.Collapsed;
                         UnlockTrialButton.Visibility = Visibility.Hidden;
-                        FreeTrialInformationText.Text = GoodNews;
+                        FreeTrialInformationText.Text = FreeTrialInfo;
                     }
                     FreeTrialPanel.Visibility = Visibility.Visible;
                     FreeTrialInformationText.Visibility = Visibility.Visible;
@@ -265,8 +265,8 @@ namespace IXRARIX.Link
             // After the store page opens, the dialog moves to the lower right of the work area so
             // it stays reachable next to the browser.
             Rect rect = SystemParameters.WorkArea;
-            base.Left = (double)rect.Right - base.Width;
-            base.Top = (double)rect.Bottom - base.Height;
+            base.Left = rect.Right - base.Width;
+            base.Top = rect.Bottom - base.Height;
             e.Handled = true;
         }
 
@@ -311,10 +311,10 @@ namespace IXRARIX.Link
         private void ActivateHardLockButton_Click(object sender, RoutedEventArgs e)
         {
             ErrorText.Visibility = Visibility.Collapsed;
-            int num;
+            int licenseId;
             // The license ID must parse as an int of at least 60000000; 59999999 is rejected, and
             // text with letters or an empty box fails TryParse.
-            if (!int.TryParse(LicenseIDText.Text, out num) || num < 60000000)
+            if (!int.TryParse(LicenseIDText.Text, out licenseId) || licenseId < 60000000)
             {
                 ErrorText.Text = "Please correct the license ID for this product. It is an 8-digit number, typically starting with a 6.";
                 ErrorText.Visibility = Visibility.Visible;
@@ -332,7 +332,7 @@ namespace IXRARIX.Link
             Mouse.OverrideCursor = Cursors.Wait;
             if (1 == LicenseTypeCombo.SelectedIndex)
             {
-                if (!_licMgr.ActivateSolo(num, PasswordText.Text))
+                if (!_licMgr.ActivateSolo(licenseId, PasswordText.Text))
                 {
                     Mouse.OverrideCursor = null;
                     ErrorText.Text = _licMgr.LastErrorMessage() ?? "Unable to read license. Change Windows regional settings to 'English'.";
@@ -349,7 +349,7 @@ namespace IXRARIX.Link
                     Mouse.OverrideCursor = null;
                     return;
                 }
-                if (!_licMgr.ActivateNetwork(ShareFolder.Text, num, PasswordText.Text))
+                if (!_licMgr.ActivateNetwork(ShareFolder.Text, licenseId, PasswordText.Text))
                 {
                     Mouse.OverrideCursor = null;
                     ErrorText.Text = _licMgr.LastErrorMessage() ?? "Unable to read license. Change Windows regional settings to 'English'.";
@@ -525,9 +525,9 @@ namespace IXRARIX.Link
         /// </summary>
         private int _accessFailures = 1;
 
-        private readonly string GoodNews = "Free trials are fully functional. No sales-person will call. " +
+        private readonly string FreeTrialInfo = "Free trials are fully functional. No sales-person will call. " +
             "IXRARIX has a strict privacy policy: information will not be shared. Get yourself removed from our list at any time.";
-        private readonly string GoodNews2 = "Check your email for the unlock code. If registration failed, " +
+        private readonly string FreeTrialEmail = "Check your email for the unlock code. If registration failed, " +
             "contact IXRARIX sales (sales@vendor.example) with full contact information. Ask to get registered for a free trial.";
     }
 }
