@@ -67,7 +67,7 @@ namespace IXRARIX.Link
 		{
 			if (this.License != null)
 			{
-				Nullable<bool> flag = new LicenseInformationDialog(this).ShowDialog();
+				new LicenseInformationDialog(this).ShowDialog();
 				return;
 			}
 			MessageBox.Show("There is no license for " + this.ProductNameAndVersion);

@@ -19,12 +19,12 @@ namespace IXRARIX.Link
         int mSecondsUntilExit = 180;
         DispatcherTimer mTimer = null;
         bool mReconnected = false;
-        internal NetworkInvalidCountdownDialog(string lic , SoloManager manager) : base()
+        internal NetworkInvalidCountdownDialog(string productName, SoloManager manager) : base()
         {
             mReconnected = false;
             InitializeComponent();
-            Title = lic;
-            Message.Text = "Your network license was lost, please save your work.  " + lic + " will either reconnect or close in:";
+            Title = productName;
+            Message.Text = "Your network license was lost, please save your work.  " + productName + " will either reconnect or close in:";
             mSecondsUntilExit = 180;
 
             //  Set a timer that will shutdown the application in 180 seconds
