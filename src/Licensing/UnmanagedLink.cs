@@ -31,7 +31,7 @@ namespace IXRARIX.Licensing
         /// QuickSuiteUpdateCode.
         /// </summary>
         private const string VAUpdateCode = "AABE";
-        private const string QuickSuiteUpdateCode = "029D"; //Codename QuickSuite
+        internal const string QuickSuiteUpdateCode = "029D"; //Codename QuickSuite
 
         /// <summary>
         /// Initializes an unmanaged .NET application for licensing. Affects start-up time before app-owner has control.

@@ -51,7 +51,8 @@ namespace IXRARIX.Link
             smLicenseManager = new LicenseManager(smProduct, MajorVersion, releaseDate);
 
             // A beta run skips the splash screen and licence validation entirely. It either
-            // returns at once or ends the process, so it never falls through to line 72.
+            // returns at once or ends the process, so it never falls through to the licence
+            // validation below.
             if (betaExpiration != null)
             {
                 if (smLicenseManager.IsBetaTester("Courtesy of IXRARIX and Renvenix", "Beta Tester", "support@vendor.example", betaExpiration.Value))
@@ -126,7 +127,7 @@ namespace IXRARIX.Link
                     k2.Close();
                 }
             }
-            smLicenseManager.OnExit("029D", tBuild);
+            smLicenseManager.OnExit(Licensing.UnmanagedLink.QuickSuiteUpdateCode, tBuild);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
