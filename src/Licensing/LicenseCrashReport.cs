@@ -34,7 +34,7 @@ namespace IXRARIX.Licensing
 
             MailAddress to = new MailAddress("crash-report@vendor.example");
             MailAddress from = null;
-            try { from = new MailAddress("support@vendor.example"); } catch { from = new MailAddress("crash-report@vendor.example"); } ;
+            try { from = new MailAddress("support@vendor.example"); } catch { from = new MailAddress("crash-report@vendor.example"); }
 
             message = new MailMessage(from, to);
 
@@ -45,13 +45,9 @@ namespace IXRARIX.Licensing
                productName = productName.Remove(space);
             }
 
-            string subject = string.Format("Licensing Crash: {0} {1}", productName, information.Version);
-            message.Subject = subject;
+            message.Subject = string.Format("Licensing Crash: {0} {1}", productName, information.Version);
 
-            OperatingSystem os = Environment.OSVersion;
-            string body = string.Format("Operating System: {0}\n", os.VersionString.ToString());
-
-            message.Body = body;
+            message.Body = string.Format("Operating System: {0}\n", Environment.OSVersion.VersionString);
             if (information.StackTrace != null)
             {
                message.Body += ("\n\nSTACK TRACE:\n");
