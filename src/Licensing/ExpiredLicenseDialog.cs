@@ -25,7 +25,7 @@ namespace IXRARIX.Licensing
             return;
          }
 
-         ProductLabel.Content = string.Format("{0}",manager.ProductNameAndVersion);
+         ProductLabel.Content = manager.ProductNameAndVersion;
          CompanyLabel.Content = lr.Company;
          EngineerLabel.Content = lr.Engineer;
 

@@ -62,7 +62,7 @@ namespace IXRARIX.Licensing
             mManager = manager;
             this.PurchaseButton.Content = string.Format("Buy {0}", mManager.ProductName);
             this.Title = string.Format("Welcome to {0}", mManager.ProductName);
-            this.ProductName.Content = string.Format("{0}", mManager.ProductNameAndVersion);
+            this.ProductName.Content = mManager.ProductNameAndVersion;
             this.EmailBox.Text = mManager.GetEmail() ?? "";
             this.ShareFolder.Text = mManager.NetworkShareFolder();
             this.ShareFolderName.Content = mManager.NetworkShareFolder();
